@@ -70,13 +70,17 @@ namespace com.midarex.elvavan.DataAccessLayer
             }
         }
 
-        /// <summary>Runs a stored procedure with the values given by position.</summary>
+        /// <summary>Runs a stored procedure with the values given by position (exec name @p0,@p1,...).</summary>
         public static DataSet ExecuteDataset(string connStr, string spName, params object[] parameterValues)
         {
             SqlParameter[] ps = new SqlParameter[parameterValues == null ? 0 : parameterValues.Length];
+            string[] names = new string[ps.Length];
             for (int i = 0; i < ps.Length; i++)
-                ps[i] = new SqlParameter("", parameterValues[i] ?? System.DBNull.Value);
-            return ExecuteDataset(connStr, CommandType.StoredProcedure, spName, ps);
+            {
+                names[i] = "@p" + i;
+                ps[i] = new SqlParameter(names[i], parameterValues[i] ?? System.DBNull.Value);
+            }
+            return ExecuteDataset(connStr, CommandType.Text, "exec " + spName + " " + string.Join(",", names), ps);
         }
     }
 }
