@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
@@ -38,7 +39,9 @@ public static class Program
                 return 1;
             }
         }
-        var server = TdsServer.Start(port, db);
+        TdsServer server;
+        try { server = TdsServer.Start(port, db); }
+        catch (SocketException e) { Console.Error.WriteLine("cannot listen: " + e.Message); return 1; }
         Console.WriteLine("listening on 127.0.0.1:" + server.Port);
         Console.Out.Flush();
         Thread.Sleep(Timeout.Infinite);

@@ -91,8 +91,8 @@ public sealed class TdsServer : IDisposable
 sealed class TypeInfo
 {
     public byte Type, Prec, Scale;
-    public int Len;          // the length byte, the maximum length (0xFFFF = PLP) or the fixed length
-    public bool Fixed;       // sent without a length before the value
+    public int Len; // the length byte, the maximum length (0xFFFF = PLP) or the fixed length
+    public bool Fixed; // sent without a length before the value
     public byte[] Coll;
     public TypeInfo(byte type, int len, byte[] coll = null) { Type = type; Len = len; Coll = coll; }
 }
@@ -165,7 +165,7 @@ sealed class TdsConnection : IDisposable
             var body = new byte[(hdr[2] << 8 | hdr[3]) - 8];
             if (!ReadFull(body)) return false;
             m.Write(body, 0, body.Length);
-        } while ((hdr[1] & 0x01) == 0); // status 0x01: the last packet
+        } while ((hdr[1] & 0x01) == 0); // until the last packet
         req = m.ToArray();
         pos = 0;
         return true;
@@ -226,7 +226,7 @@ sealed class TdsConnection : IDisposable
         SkipHeaders();
         int n = U16();
         string proc = null;
-        if (n == 0xFFFF) { int id = U16(); if (id != 10) throw new NotSupportedException("RPC procedure id " + id + " is not supported"); }
+        if (n == 0xFFFF) { int id = U16(); if (id != 10) throw new NotSupportedException("procedure id " + id + " is not supported"); }
         else proc = Encoding.Unicode.GetString(Bytes(n * 2));
         U16(); // option flags
         var ps = new List<SqlParam>();

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="renrato.fant.SG.abgcatalogEdit" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="renrato.fant.SG.abgcatalogEdit" %>
 <html>
 <head><meta charset="utf-8"><title><%= Tag("catalogEdit") %></title><script src="rowset.js"></script></head>
 <body>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="renrato.fant.SG.abgcatalogIEdit" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="renrato.fant.SG.abgcatalogIEdit" %>
 <html>
 <head><meta charset="utf-8"><title><%= Tag("goods") %></title><script src="rowset.js"></script></head>
 <body>

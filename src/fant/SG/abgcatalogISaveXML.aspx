@@ -1,1 +1,1 @@
-<%@ Page Language="C#" Inherits="renrato.fant.SG.abgcatalogISaveXML" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="renrato.fant.SG.abgcatalogISaveXML" %>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="renrato.fant.SG.abgcatalogList" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="renrato.fant.SG.abgcatalogList" %>
 <html>
 <head><meta charset="utf-8"><title><%= Tag("catalogList") %></title><script src="rowset.js"></script></head>
 <body>

@@ -1,1 +1,1 @@
-<%@ Page Language="C#" Inherits="renrato.fant.SG.abgcatalogSaveXML" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="renrato.fant.SG.abgcatalogSaveXML" %>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="renrato.fant.SG.abgcatalogsearch" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="renrato.fant.SG.abgcatalogsearch" %>
 <html>
 <head><meta charset="utf-8"><title>Goods search</title></head>
 <body>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="renrato.fant.SG.abgcatalogsel" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="renrato.fant.SG.abgcatalogsel" %>
 <html>
 <head><meta charset="utf-8"><title><%= Tag("selection") %></title><script src="rowset.js"></script></head>
 <body>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="renrato.fant.SG.abgcomptypeEdit" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="renrato.fant.SG.abgcomptypeEdit" %>
 <html>
 <head><meta charset="utf-8"><title><%= Tag("comptype") %></title><script src="rowset.js"></script></head>
 <body>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="renrato.fant.SG.abgcomptypeList" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="renrato.fant.SG.abgcomptypeList" %>
 <html>
 <head><meta charset="utf-8"><title><%= Tag("comptypeList") %></title><script src="rowset.js"></script></head>
 <body>

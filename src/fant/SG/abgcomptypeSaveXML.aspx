@@ -1,1 +1,1 @@
-<%@ Page Language="C#" Inherits="renrato.fant.SG.abgcomptypeSaveXML" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="renrato.fant.SG.abgcomptypeSaveXML" %>
