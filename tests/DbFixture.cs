@@ -23,10 +23,6 @@ namespace renrato.Tests
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "db", "schema.sql"))) dir = Path.GetDirectoryName(dir);
             string schema = File.ReadAllText(Path.Combine(dir, "db", "schema.sql"));
-            // TEMP while the areas are written apart: db/schema-*.sql are merged into schema.sql later.
-            string[] parts = Directory.GetFiles(Path.Combine(dir, "db"), "schema-*.sql");
-            Array.Sort(parts);
-            foreach (string part in parts) schema += "\nGO\n" + File.ReadAllText(part);
             foreach (string batch in Regex.Split(schema, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
                 if (batch.Trim().Length > 0) Exec(batch);
         }

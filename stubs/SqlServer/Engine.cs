@@ -381,7 +381,8 @@ namespace SqlServerStandIn
         Translator Tr(List<Tok> t, Frame f)
         {
             Var v = null;
-            return new Translator(t, IsTextColumn, n => f != null && f.Vars.TryGetValue(n.TrimStart('@'), out v) && v.Kind == "s");
+            var names = new HashSet<string>(t.Where(x => x.K == TK.Word).Select(x => x.T), StringComparer.OrdinalIgnoreCase);
+            return new Translator(t, col => IsTextColumn(col, names), n => f != null && f.Vars.TryGetValue(n.TrimStart('@'), out v) && v.Kind == "s");
         }
 
         static Var GetVar(Frame f, string name)
@@ -412,9 +413,20 @@ namespace SqlServerStandIn
             using (var c = cn.CreateCommand()) { c.CommandText = sql; c.ExecuteNonQuery(); }
         }
 
-        // Is col a text column (nvarchar or uniqueidentifier) in some table? For '+' meaning concatenation.
-        bool IsTextColumn(string col) => Query("SELECT 1 FROM sqlite_master m, pragma_table_info(m.name) p WHERE m.type='table'"
-            + " AND p.name=@n AND p.type IN ('nvarchar','uniqueidentifier')", col) != null;
+        // Is col a text column (nvarchar or uniqueidentifier) of a table or view that the statement names? For '+'
+        // meaning concatenation.
+        bool IsTextColumn(string col, HashSet<string> names)
+        {
+            using (var c = cn.CreateCommand())
+            {
+                c.CommandText = "SELECT m.name FROM sqlite_master m, pragma_table_info(m.name) p WHERE m.type IN ('table','view')"
+                    + " AND p.name=@n AND p.type IN ('nvarchar','uniqueidentifier')";
+                c.Parameters.Add(new SqliteParameter("@n", col));
+                using (var r = c.ExecuteReader())
+                    while (r.Read()) if (names.Contains(r.GetString(0))) return true;
+            }
+            return false;
+        }
 
         object Query(string sql, string n)
         {
