@@ -207,6 +207,11 @@ namespace renrato.Tests
             Assert.Equal(oseqno, rows[0].GetAttribute("seqno"));
             Assert.Equal("CB|8|copper wire", rows[1].GetAttribute("ctno") + "|" + rows[1].GetAttribute("inqty") + "|" + rows[1].GetAttribute("partdesc"));
 
+            // Deleting the carried line takes its lower lines with it.
+            Assert.Equal("ok:", Vasgsurpluscarry.SaveItem(Doc(Row("editmode=2;scarryno=" + no + ";dodt=" + Day + ";doby=u;remark=r;lasteditby=u",
+                Row("editmode=3;seqno=" + oseqno + ";ctno=CA"))), db.DBStr).Substring(0, 3));
+            Assert.Equal("500/50/500/500", Pin("CB"));
+            Assert.Equal(0, Count("asgsurpluscarryii where scarryno='" + no + "'"));
             Assert.Equal("ok:" + no, Carry("", no, "3"));
             Assert.Equal("1000/100/1000/1000", Pin("CA"));
             Assert.Equal("500/50/500/500", Pin("CB"));

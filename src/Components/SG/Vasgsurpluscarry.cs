@@ -182,7 +182,7 @@ namespace renrato.Components.SG
                                 break;
                             case "3":
                                 command.CommandText = "delete asgsurpluscarryi where seqno=N'" + currow.GetAttribute("seqno") + "'"
-                                    + "delete asgsurpluscarryii where seqno=N'" + currow.GetAttribute("seqno") + "'";
+                                    + "delete asgsurpluscarryii where oseqno=N'" + currow.GetAttribute("seqno") + "'";
                                 command.ExecuteNonQuery();
                                 break;
                         }
