@@ -2,6 +2,7 @@ using System.Linq;
 using System.Xml;
 using renrato.Components.SG;
 using Xunit;
+using static renrato.Tests.Rowset;
 
 namespace renrato.Tests
 {
@@ -10,28 +11,6 @@ namespace renrato.Tests
     {
         private readonly DbFixture db;
         public CatalogTests(DbFixture db) { this.db = db; }
-
-        /// <summary>A z:row of attribute pairs, with child rows inside.</summary>
-        internal static string Row(string attrs, string inner = "")
-        {
-            string a = string.Join(" ", attrs.Split(';').Select(p => p.Split('=')).Select(p => p[0] + "=\"" + p[1] + "\""));
-            return "<z:row " + a + (inner == "" ? "/>" : ">" + inner + "</z:row>");
-        }
-
-        internal static XmlDocument Doc(params string[] rows)
-        {
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml("<xml xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"><rs:data>" + string.Concat(rows) + "</rs:data></xml>");
-            return doc;
-        }
-
-        /// <summary>The z:row elements of a reply (nested ones included).</summary>
-        internal static XmlElement[] Rows(string xml)
-        {
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml(xml);
-            return doc.GetElementsByTagName("row", "#RowsetSchema").Cast<XmlElement>().ToArray();
-        }
 
         private void Goods(string editmode, string code_t, string pk_seq = "")
         {

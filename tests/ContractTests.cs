@@ -3,6 +3,7 @@ using System.Linq;
 using System.Xml;
 using renrato.Components.SG;
 using Xunit;
+using static renrato.Tests.Rowset;
 
 namespace renrato.Tests
 {
@@ -23,30 +24,6 @@ namespace renrato.Tests
                     "insert asgbomh(partno,remark) values('P1',N'frame bom');" +
                     "insert asgbomi(partno,sortno,cpartno,sqty,srate,qty,unit,oprice) values('P1',1,'C1',2,0,2,'PCS',1.5);" +
                     "insert asgbomi(partno,sortno,cpartno,sqty,srate,qty,unit,oprice) values('P1',2,'C2',0.5,0,0.5,'PCS',4)");
-        }
-
-        private static string Row(string[] attrs, params string[] inner)
-        {
-            string s = "<z:row";
-            for (int i = 0; i < attrs.Length; i += 2)
-                s += " " + attrs[i] + "=\"" + System.Security.SecurityElement.Escape(attrs[i + 1]) + "\"";
-            return inner.Length == 0 ? s + "/>" : s + ">" + string.Concat(inner) + "</z:row>";
-        }
-
-        private static XmlDocument Doc(string row)
-        {
-            XmlDocument d = new XmlDocument();
-            d.LoadXml("<xml xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"><rs:data>" + row + "</rs:data></xml>");
-            return d;
-        }
-
-        private static XmlElement[] Rows(string xml, string xpath = "//rs:data/z:row")
-        {
-            Assert.False(string.IsNullOrEmpty(xml), "the component answered nothing");
-            XmlDocument d = new XmlDocument();
-            d.LoadXml(xml);
-            return d.SelectNodes(xpath, renrato.Components.common.ConvertXml.getNamespaceManager_rsz(d.NameTable))
-                .Cast<XmlElement>().ToArray();
         }
 
         private static string Line(string sortno, string partno, string qty)
@@ -98,14 +75,14 @@ namespace renrato.Tests
         {
             Assert.Equal("ok:CT3", SaveContract("CT3"));
             string item = Vasgppout.GetItem("CT3", db.DBStr);
-            Assert.Equal("O'Neil", Rows(item).Single().GetAttribute("remark"));
+            Assert.Equal("O'Neil", Rows(item, Top).Single().GetAttribute("remark"));
             XmlElement[] lines = Rows(item, "//z:row/z:row");
             Assert.Equal(new[] { "P1", "P2" }, lines.Select(l => l.GetAttribute("partno")));
             Assert.Equal("frame", lines[0].GetAttribute("partdesc"));
             string p1 = lines[0].GetAttribute("seqno");
 
             string bom = Vasgppout.GetBOM(Bare(p1), db.DBStr);
-            Assert.Equal("P1", Rows(bom).Single().GetAttribute("partno"));
+            Assert.Equal("P1", Rows(bom, Top).Single().GetAttribute("partno"));
             XmlElement[] b = Rows(bom, "//z:row/z:row");
             Assert.Equal(new[] { "C1", "C2" }, b.Select(r => r.GetAttribute("partno")));
 
@@ -158,7 +135,7 @@ namespace renrato.Tests
 
         private XmlElement[] InItem(string ctno, out XmlElement head)
         {
-            head = Rows(Vasgpin.GetItem(ctno, db.DBStr)).Single();
+            head = Rows(Vasgpin.GetItem(ctno, db.DBStr), Top).Single();
             return head.ChildNodes.Cast<XmlElement>().ToArray();
         }
 
@@ -237,7 +214,7 @@ namespace renrato.Tests
 
         private string Lines(string ctno)
         {
-            return string.Join(" ", Rows(Vasgppoutmodreq.GetppItem(ctno, db.DBStr))
+            return string.Join(" ", Rows(Vasgppoutmodreq.GetppItem(ctno, db.DBStr), Top)
                 .Select(r => r.GetAttribute("sortno") + ":" + r.GetAttribute("partno") + ":" + r.GetAttribute("qty")));
         }
 
@@ -254,14 +231,14 @@ namespace renrato.Tests
             Assert.Equal(8, Num("select qty from asgppoutibom where ctno='CT8' and partno='C1'"));
 
             string old = Vasgppoutmodreq.GetloldoutItem("CT8", db.DBStr);
-            Assert.Equal("V1", Rows(old).Single().GetAttribute("vendno"));
+            Assert.Equal("V1", Rows(old, Top).Single().GetAttribute("vendno"));
             XmlElement[] ol = Rows(old, "//z:row/z:row");
             Assert.Equal(new[] { "P1:10", "P2:3" }, ol.Select(l => l.GetAttribute("partno") + ":" + l.GetAttribute("qty")));
             string oldin = Vasgppoutmodreq.GetloldinItem("CT8", db.DBStr);
-            Assert.Equal("26", Rows(oldin).Single().GetAttribute("insum"));
+            Assert.Equal("26", Rows(oldin, Top).Single().GetAttribute("insum"));
             Assert.Equal(2, Rows(oldin, "//z:row/z:row").Length);
             string oldbom = Vasgppoutmodreq.GetoldBOM(Bare(ol[0].GetAttribute("seqno")), db.DBStr);
-            Assert.Equal("P1", Rows(oldbom).Single().GetAttribute("partno"));
+            Assert.Equal("P1", Rows(oldbom, Top).Single().GetAttribute("partno"));
             Assert.Equal(new[] { "C1:20", "C2:5" }, Rows(oldbom, "//z:row/z:row").Select(r => r.GetAttribute("partno") + ":" + r.GetAttribute("qty")));
 
             // A change takes the request back and applies it again: the archive keeps the first contract.
@@ -276,7 +253,7 @@ namespace renrato.Tests
             Assert.Equal("1:P1:10 2:P2:3", Lines("CT8"));
             Assert.Equal(20, Num("select qty from asgppoutibom where ctno='CT8' and partno='C1'"));
             Assert.Equal(2, Num("select count(*) from asgppoutibom where ctno='CT8'"));
-            Assert.Empty(Rows(Vasgppoutmodreq.GetloldoutItem("CT8", db.DBStr)));
+            Assert.Empty(Rows(Vasgppoutmodreq.GetloldoutItem("CT8", db.DBStr), Top));
         }
 
         [Fact]
@@ -291,15 +268,15 @@ namespace renrato.Tests
                 Assert.Equal(false, Val("select dook from asgppoutmodreqh where smodreqno='" + no + "'"));
                 Assert.Equal("CHK", Val("select dotype from asyalert where funcno='SG_CT_MODREQ' and refno='" + no + "'"));
                 Assert.Equal("1:P1:10 2:P2:3", Lines("CT9"));
-                Assert.Empty(Rows(Vasgppoutmodreq.GetloldoutItem("CT9", db.DBStr)));
+                Assert.Empty(Rows(Vasgppoutmodreq.GetloldoutItem("CT9", db.DBStr), Top));
             }
             finally { db.Exec("delete asyflow where funcno='SG_CT_MODREQ'"); }
 
             no = SaveRequest("CT9", "1", "", ReqLine("1", "2", "P1", "5")).Substring(3);
             Assert.Equal("1:P1:10 2:P1:5", Lines("CT9"));
-            Assert.Single(Rows(Vasgppoutmodreq.GetloldoutItem("CT9", db.DBStr)));
+            Assert.Single(Rows(Vasgppoutmodreq.GetloldoutItem("CT9", db.DBStr), Top));
             Assert.Equal("ok", Vasgppoutmodreq.DeloldoutHead("CT9", db.DBStr));
-            Assert.Empty(Rows(Vasgppoutmodreq.GetloldoutItem("CT9", db.DBStr)));
+            Assert.Empty(Rows(Vasgppoutmodreq.GetloldoutItem("CT9", db.DBStr), Top));
             Assert.Equal(0, Num("select count(*) from asgppoutibomstory where ctno='CT9'"));
             Assert.Equal("1:P1:10 2:P1:5", Lines("CT9"));
         }

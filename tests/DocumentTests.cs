@@ -3,6 +3,7 @@ using System.Linq;
 using System.Xml;
 using renrato.Components.SG;
 using Xunit;
+using static renrato.Tests.Rowset;
 
 namespace renrato.Tests
 {
@@ -23,27 +24,6 @@ namespace renrato.Tests
                     "insert abgcountry(countryno,countrydesc) values('CN','China');" +
                     "insert abaseapart(seapartno,seapartdesc,seaunit) values('P1','copper wire','KG');" +
                     "insert abaseapart(seapartno,seapartdesc,seaunit) values('P2','plastic shell','PC')");
-        }
-
-        /// <summary>A z:row of "name=value;..." pairs, with child rows inside.</summary>
-        private static string Row(string attrs, string inner = "")
-        {
-            string a = string.Join(" ", attrs.Split(';').Select(p => p.Split('=')).Select(p => p[0] + "=\"" + p[1] + "\""));
-            return "<z:row " + a + (inner == "" ? "/>" : ">" + inner + "</z:row>");
-        }
-
-        private static XmlDocument Doc(string row)
-        {
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml("<xml xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"><rs:data>" + row + "</rs:data></xml>");
-            return doc;
-        }
-
-        private static XmlElement[] Rows(string xml)
-        {
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml(xml);
-            return doc.GetElementsByTagName("row", "#RowsetSchema").Cast<XmlElement>().ToArray();
         }
 
         private double Num1(string sql) { return Convert.ToDouble(db.Scalar(sql)); }

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Xml;
 using renrato.Components.SG;
 using Xunit;
-using static renrato.Tests.CatalogTests;
+using static renrato.Tests.Rowset;
 
 namespace renrato.Tests
 {

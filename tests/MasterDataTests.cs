@@ -3,6 +3,7 @@ using System.Linq;
 using System.Xml;
 using renrato.Components.SG;
 using Xunit;
+using static renrato.Tests.Rowset;
 
 namespace renrato.Tests
 {
@@ -17,50 +18,22 @@ namespace renrato.Tests
             this.db = db;
         }
 
-        private const string Ns = "xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"";
-
-        /// <summary>A z:row of name/value pairs; inner rows are nested in it.</summary>
-        private static string Row(string[] attrs, params string[] inner)
-        {
-            string s = "<z:row";
-            for (int i = 0; i < attrs.Length; i += 2)
-                s += " " + attrs[i] + "=\"" + System.Security.SecurityElement.Escape(attrs[i + 1]) + "\"";
-            return inner.Length == 0 ? s + "/>" : s + ">" + string.Concat(inner) + "</z:row>";
-        }
-
-        private static XmlDocument Doc(string row)
-        {
-            XmlDocument d = new XmlDocument();
-            d.LoadXml("<xml " + Ns + "><rs:data>" + row + "</rs:data></xml>");
-            return d;
-        }
-
-        /// <summary>The rows (xpath "//rs:data/z:row" or "//z:row/z:row") of a component's answer.</summary>
-        private static XmlElement[] Rows(string xml, string xpath = "//rs:data/z:row")
-        {
-            Assert.False(string.IsNullOrEmpty(xml), "the component answered nothing");
-            XmlDocument d = new XmlDocument();
-            d.LoadXml(xml);
-            XmlNamespaceManager ns = renrato.Components.common.ConvertXml.getNamespaceManager_rsz(d.NameTable);
-            return d.SelectNodes(xpath, ns).Cast<XmlElement>().ToArray();
-        }
-
         /// <summary>Add, change and delete one record, reading it back after each.</summary>
         private static void AddChangeDelete(Func<XmlDocument, string> save, Func<string, string> get,
             string key, string no, string field)
         {
             Assert.Equal("ok" + no, save(Doc(Row(new[] { "editmode", "1", key, no, field, "first O'Neil", "createby", "u1", "lasteditby", "u1" }))));
-            XmlElement r = Rows(get(no)).Single();
+            XmlElement r = Rows(get(no), Top).Single();
             Assert.Equal("first O'Neil", r.GetAttribute(field));
             Assert.Equal("u1", r.GetAttribute("createby"));
 
             Assert.Equal("ok" + no, save(Doc(Row(new[] { "editmode", "2", key, no, field, "second", "lasteditby", "u2" }))));
-            r = Rows(get(no)).Single();
+            r = Rows(get(no), Top).Single();
             Assert.Equal("second", r.GetAttribute(field));
             Assert.Equal("u2", r.GetAttribute("lasteditby"));
 
             Assert.Equal("ok" + no, save(Doc(Row(new[] { "editmode", "3", key, no }))));
-            Assert.Empty(Rows(get(no)));
+            Assert.Empty(Rows(get(no), Top));
         }
 
         [Fact]
@@ -91,7 +64,7 @@ namespace renrato.Tests
             string[] eq = { "eqid", "A1", "eqno", "EQ1", "eqdesc", "press", "price", "1200.5", "unitno", "SET",
                 "currno", "USD", "netweight", "", "limitedyr", "5", "createby", "u1", "lasteditby", "u1" };
             Assert.Equal("okEQ1", Vasgequip.SaveItem(Doc(Row(new[] { "editmode", "1" }.Concat(eq).ToArray())), db.DBStr));
-            XmlElement r = Rows(Vasgequip.GetItem("EQ1", db.DBStr)).Single();
+            XmlElement r = Rows(Vasgequip.GetItem("EQ1", db.DBStr), Top).Single();
             Assert.Equal("press", r.GetAttribute("eqdesc"));
             Assert.Equal("USD", r.GetAttribute("currno"));
             Assert.Equal("1200.5", r.GetAttribute("price"));
@@ -99,16 +72,16 @@ namespace renrato.Tests
 
             // A second record with the same eqno is refused and leaves the first as it was.
             Assert.Equal("10", Vasgequip.SaveItem(Doc(Row(new[] { "editmode", "1", "eqno", "EQ1", "eqdesc", "other" })), db.DBStr));
-            Assert.Equal("press", Rows(Vasgequip.GetItem("EQ1", db.DBStr)).Single().GetAttribute("eqdesc"));
+            Assert.Equal("press", Rows(Vasgequip.GetItem("EQ1", db.DBStr), Top).Single().GetAttribute("eqdesc"));
 
             // The row read back, changed and posted again, saves (currno round trip).
             r.SetAttribute("editmode", "2");
             r.SetAttribute("currno", "EUR");
             Assert.Equal("okEQ1", Vasgequip.SaveItem(Doc(r.OuterXml), db.DBStr));
-            Assert.Equal("EUR", Rows(Vasgequip.GetItem("EQ1", db.DBStr)).Single().GetAttribute("currno"));
+            Assert.Equal("EUR", Rows(Vasgequip.GetItem("EQ1", db.DBStr), Top).Single().GetAttribute("currno"));
 
             Assert.Equal("okEQ1", Vasgequip.SaveItem(Doc(Row(new[] { "editmode", "3", "eqno", "EQ1" })), db.DBStr));
-            Assert.Empty(Rows(Vasgequip.GetItem("EQ1", db.DBStr)));
+            Assert.Empty(Rows(Vasgequip.GetItem("EQ1", db.DBStr), Top));
         }
 
         private static string[] Part(string no, string desc)
@@ -129,7 +102,7 @@ namespace renrato.Tests
             db.Exec("insert abaunit(unitno,unitdesc) values('KG',N'kilogram')");
             db.Exec("insert abgcountry(countryno,countrydesc) values('TW',N'Taiwan')");
             SavePart("SP-1", "plate");
-            XmlElement r = Rows(Vasgpd.GetItem("SP-1", db.DBStr)).Single();
+            XmlElement r = Rows(Vasgpd.GetItem("SP-1", db.DBStr), Top).Single();
             Assert.Equal("plate", r.GetAttribute("seapartdesc"));
             Assert.Equal("0.5", r.GetAttribute("unit1rate"));
             Assert.Equal("3.25", r.GetAttribute("seaprice"));
@@ -137,19 +110,19 @@ namespace renrato.Tests
             Assert.Equal("Taiwan", r.GetAttribute("countrydesc"));
 
             Assert.Equal("10", Vasgpd.SaveItem(Doc(Row(new[] { "editmode", "1" }.Concat(Part("SP-1", "copy")).ToArray())), db.DBStr));
-            Assert.Equal("plate", Rows(Vasgpd.GetItem("SP-1", db.DBStr)).Single().GetAttribute("seapartdesc"));
+            Assert.Equal("plate", Rows(Vasgpd.GetItem("SP-1", db.DBStr), Top).Single().GetAttribute("seapartdesc"));
 
             // Update: the rates go as string parameters into float columns.
             r.SetAttribute("editmode", "2");
             r.SetAttribute("seapartdesc", "thick plate");
             r.SetAttribute("unit1rate", "2.5");
             Assert.Equal("okSP-1", Vasgpd.SaveItem(Doc(r.OuterXml), db.DBStr));
-            r = Rows(Vasgpd.GetItem("SP-1", db.DBStr)).Single();
+            r = Rows(Vasgpd.GetItem("SP-1", db.DBStr), Top).Single();
             Assert.Equal("thick plate", r.GetAttribute("seapartdesc"));
             Assert.Equal("2.5", r.GetAttribute("unit1rate"));
 
             Assert.Equal("okSP-1", Vasgpd.SaveItem(Doc(Row(new[] { "editmode", "3", "seapartno", "SP-1" })), db.DBStr));
-            Assert.Empty(Rows(Vasgpd.GetItem("SP-1", db.DBStr)));
+            Assert.Empty(Rows(Vasgpd.GetItem("SP-1", db.DBStr), Top));
         }
 
         private static string Line(string mode, string sortno, string cpartno, string qty, string seqno = "")
@@ -170,7 +143,7 @@ namespace renrato.Tests
             Assert.Equal("ok:BM-P", Vasgbomxml.SaveasgXML(Doc(head), db.DBStr));
 
             string xml = Vasgbomxml.GetasgitemXML("BM-P", db.DBStr);
-            XmlElement h = Rows(xml).Single();
+            XmlElement h = Rows(xml, Top).Single();
             Assert.Equal("frame", h.GetAttribute("partdesc"));
             Assert.Equal("12.5", h.GetAttribute("totprice"));
             XmlElement[] lines = Rows(xml, "//z:row/z:row");
@@ -183,7 +156,7 @@ namespace renrato.Tests
                 Line("2", "1", "BM-C1", "6", lines[0].GetAttribute("seqno")), Line("3", "2", "BM-C2", "3", lines[1].GetAttribute("seqno")));
             Assert.Equal("ok:BM-P", Vasgbomxml.SaveasgXML(Doc(head), db.DBStr));
             xml = Vasgbomxml.GetasgitemXML("BM-P", db.DBStr);
-            Assert.Equal("7", Rows(xml).Single().GetAttribute("totprice"));
+            Assert.Equal("7", Rows(xml, Top).Single().GetAttribute("totprice"));
             Assert.Equal("6", Rows(xml, "//z:row/z:row").Single().GetAttribute("qty"));
 
             // An empty partno is refused, and nothing of it is saved.
@@ -193,7 +166,7 @@ namespace renrato.Tests
 
             // Deleting the head deletes its lines.
             Assert.Equal("ok:BM-P", Vasgbomxml.SaveasgXML(Doc(Row(new[] { "editmode", "3", "partno", "BM-P" })), db.DBStr));
-            Assert.Empty(Rows(Vasgbomxml.GetasgitemXML("BM-P", db.DBStr)));
+            Assert.Empty(Rows(Vasgbomxml.GetasgitemXML("BM-P", db.DBStr), Top));
             Assert.Equal(0, db.Scalar("select count(*) from asgbomi where partno='BM-P'"));
         }
 
@@ -203,7 +176,7 @@ namespace renrato.Tests
             SavePart("PX-10", "nut");
             SavePart("PX-11", "washer");
             SavePart("QPX-1", "other");
-            XmlElement[] found = Rows(Vasgbomxml.GetpartnoXML("PX-", db.DBStr));
+            XmlElement[] found = Rows(Vasgbomxml.GetpartnoXML("PX-", db.DBStr), Top);
             Assert.Equal(new[] { "PX-10", "PX-11" }, found.Select(r => r.GetAttribute("seapartno")).OrderBy(s => s));
             Assert.Equal("washer", found.Single(r => r.GetAttribute("seapartno") == "PX-11").GetAttribute("seapartdesc"));
         }
