@@ -92,6 +92,7 @@ namespace renrato.Tests
                 no = save(Day).Substring(3);
                 Assert.False((bool)db.Scalar("select dook from " + k.Head + where + "'" + no + "'"));
                 Assert.Equal(1, Count("asyalert where funcno='" + k.Funcno + "' and refno='" + no + "'"));
+                Assert.Equal("u", db.Scalar("select refcreateby from asyalert where refno='" + no + "'"));
                 Assert.Equal(50, sendqty(2));
             }
             finally { NoFlow(k.Funcno); }

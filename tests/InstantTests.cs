@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Xml;
 using renrato.Components.SG;
+using renrato.Components.common;
 using Xunit;
 using static renrato.Tests.Rowset;
 
@@ -145,7 +146,7 @@ namespace renrato.Tests
             Assert.Equal("9/True/CU2405060001/U8 6/False//", string.Join(" ", lines.Select(l => l.GetAttribute("weight3") + "/" +
                 l.GetAttribute("iflock") + "/" + l.GetAttribute("remark") + "/" + l.GetAttribute("lasteditby"))));
 
-            // With a flow: not done, one alert with the flow's first step, kept single on a modify.
+            // With a flow: not done, one alert with the flow's first step, kept single on a modify that deletes a line.
             db.Exec("insert asyflow(funcno,flowtype,sortno,dotype,flowcon) values('SG_SH_CUSHION','m',1,'CHK','')");
             try
             {
@@ -154,8 +155,11 @@ namespace renrato.Tests
                 Assert.Equal("ok:CU2405060002", ok);
                 string no = ok.Substring(3);
                 Assert.Equal(false, db.Scalar("select dook from asgInstantCushh where cushno='" + no + "'"));
-                Assert.Equal(ok, VaInstant.SaveItemXML(Doc(Row("editmode=2;cushno=" + no + ";dodt=2024-05-07;doby=U7;createby=U7;lasteditby=U7")), db.DBStr));
+                string line = Rows(VaInstant.GetitemXML(no, "", db.DBStr))[1].GetAttribute("seqno");
+                Assert.Equal(ok, VaInstant.SaveItemXML(Doc(Row("editmode=2;cushno=" + no + ";dodt=2024-05-07;doby=U7;createby=U7;lasteditby=U8",
+                    Row("editmode=3;seqno=" + line))), db.DBStr));
                 Assert.Equal(1, db.Scalar("select count(*) from asyalert where funcno='SG_SH_CUSHION' and refno='" + no + "'"));
+                Assert.Equal("U8" + ERPConfig.GetString("modifyno"), db.Scalar("select remark from asyalert where refno='" + no + "'"));
                 Assert.Equal("CHK", db.Scalar("select dotype from asyalert where refno='" + no + "'"));
             }
             finally { db.Exec("delete asyflow where funcno='SG_SH_CUSHION'"); }

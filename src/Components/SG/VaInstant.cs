@@ -820,7 +820,7 @@ namespace renrato.Components.SG
 
 
 
-                switch (oNode.GetAttribute("editmode"))
+                switch (oMaterNode.GetAttribute("editmode"))
                 {
                     case "1":
                         bControl = DataTools.IsNoByFlow(Funcno, dbstr, "cushno='" + sGeno + "'", "asgInstantCushh", lCmd);

@@ -213,7 +213,7 @@ namespace renrato.Components.SG {
 							command.CommandText="delete asyalert where funcno=N'SG_REF_BT' and refno=N'"+backno+"';"+
 								"insert asyalert(refno,funcno,reffld,dotype,refby,refcreateby,remark)"+
 								"values('"+backno+"',N'"+Funcno+"',N'backno',N'"+myobj.GetNextFlow(command,Funcno,"m")+"',N'"+xeNew.GetAttribute("createby")+"',N'"+
-								xeRoot.GetAttribute("createby")+"',N'"+ERPConfig.GetString("addno")+"')";
+								xeNew.GetAttribute("createby")+"',N'"+ERPConfig.GetString("addno")+"')";
 							command.ExecuteNonQuery();
 						}
 						break;
@@ -230,7 +230,7 @@ namespace renrato.Components.SG {
 							command.CommandText="delete asyalert where funcno=N'SG_REF_BT' and refno=N'"+backno+"';"+
 								"insert asyalert(refno,funcno,reffld,dotype,refby,refcreateby,remark)"+
 								"values('"+backno+"',N'"+Funcno+"',N'backno',N'"+myobj.GetNextFlow(command,Funcno,"m")+"',N'"+xeNew.GetAttribute("createby")+"',N'"+
-								xeRoot.GetAttribute("createby")+"',N'"+
+								xeNew.GetAttribute("createby")+"',N'"+
 								xeNew.GetAttribute("lasteditby")+ERPConfig.GetString("modifyno")+"')";
 							command.ExecuteNonQuery();
 						}
