@@ -82,7 +82,8 @@ CREATE PROCEDURE asgcatalogsel_sp
     @tpcode_t nvarchar(20) = NULL,
     @fcode_t nvarchar(20) = NULL,
     @tcode_t nvarchar(20) = NULL,
-    @fcode_name nvarchar(200) = NULL
+    @fcode_name nvarchar(200) = NULL,
+    @tcode_name nvarchar(200) = NULL
 AS
 SELECT a.catalogno, a.catalogshort, a.catalogdesc, b.code_t AS pcode_t, b.code_name,
        c.pk_seq, c.code_t, c.code_s, c.g_name
@@ -96,6 +97,7 @@ WHERE (isnull(@fcatalogno, '') = '' OR a.catalogno >= @fcatalogno)
   AND (isnull(@fcode_t, '') = '' OR c.code_t >= @fcode_t)
   AND (isnull(@tcode_t, '') = '' OR c.code_t <= @tcode_t)
   AND (isnull(@fcode_name, '') = '' OR c.g_name LIKE '%' + @fcode_name + '%')
+  AND (isnull(@tcode_name, '') = '' OR c.g_name <= @tcode_name)
 ORDER BY a.catalogno, b.code_t, c.code_t
 GO
 

@@ -53,6 +53,12 @@ namespace renrato.Tests
             Assert.Equal(new[] { "030120", "030130" }, rows.Select(r => r.GetAttribute("code_t")).OrderBy(c => c));
             int[] all = Rows(Vabgcatalog.GetIItem("", db.DBStr)).Select(r => int.Parse(r.GetAttribute("pk_seq"))).OrderBy(p => p).ToArray();
             Assert.Equal(Enumerable.Range(2, all.Length), all);
+
+            // A batch matches every row on the pk_seq the client read, not on numbers its own delete changed.
+            rows = Rows(Vabgcatalog.GetIItem("0301", db.DBStr)).OrderBy(r => r.GetAttribute("code_t")).ToArray();
+            Assert.Equal("ok:", Vabgcatalog.SaveIItem(Doc(Row("editmode=3;pk_seq=" + rows[0].GetAttribute("pk_seq")) +
+                Row("editmode=2;pk_seq=" + rows[1].GetAttribute("pk_seq") + ";code_t=030130;g_name=changed;createby=u;lasteditby=u")), db.DBStr));
+            Assert.Equal(new[] { "030130:changed" }, Rows(Vabgcatalog.GetIItem("0301", db.DBStr)).Select(r => r.GetAttribute("code_t") + ":" + r.GetAttribute("g_name")));
         }
 
         [Fact]
@@ -72,6 +78,7 @@ namespace renrato.Tests
             rows = Rows(Vabgcatalog.GetselItem("HS06", "HS06", null, null, null, null, null, null, db.DBStr));
             Assert.Equal("HS06", rows.Single().GetAttribute("catalogno"));
             Assert.Equal(2, Rows(Vabgcatalog.GetselItem("", "", "", "", "", "", "goods 0501", "", db.DBStr)).Length);
+            Assert.Equal(new[] { "050110" }, Rows(Vabgcatalog.GetselItem("", "", "", "", "", "", "goods 0501", "goods 050110", db.DBStr)).Select(r => r.GetAttribute("code_t")));
         }
 
         [Fact]

@@ -122,13 +122,17 @@ namespace renrato.Tests
             Assert.Equal("", Vasgppout.TranToIn("NOSUCH", db.DBStr));
 
             Assert.Equal("ok:CT5", SaveContract("CT5"));
-            db.Exec("insert asyflow(funcno,flowtype,sortno,dotype,flowcon) values('SG_CT_IP','m',1,'CHK','')");
+            SaveContract("O'CT5");
+            db.Exec("insert asyflow(funcno,flowtype,sortno,dotype,flowcon) values('SG_CT_IP','m',1,'CHK','vendno=''V1''')");
             try
             {
                 Assert.Equal("ok", Vasgppout.TranToIn("CT5", db.DBStr));
                 Assert.Equal(false, Val("select dook from asgpinh where ctno='CT5'"));
                 Assert.Equal("SYSTEMTRAN", Val("select refby from asyalert where funcno='SG_CT_IP' and refno='CT5'"));
                 Assert.Equal(0, Num("select insum from asgppouth where ctno='CT5'"));
+                // The flow's condition is checked on a contract number with a quote in it too.
+                Assert.Equal("ok", Vasgppout.TranToIn("O'CT5", db.DBStr));
+                Assert.Equal(false, Val("select dook from asgpinh where ctno='O''CT5'"));
             }
             finally { db.Exec("delete asyflow where funcno='SG_CT_IP'"); }
         }

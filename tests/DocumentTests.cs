@@ -131,6 +131,11 @@ namespace renrato.Tests
                 Assert.Equal(1, Count("asyalert where funcno='SG_REF_TRANFT' and refno='" + no + "'"));
             }
             finally { NoFlow("SG_REF_TRANFT"); }
+
+            // A new note without a date is numbered and dated today.
+            no = save(Doc(Row("editmode=1;ftno=;dodt=;remark=it's;createby=u;lasteditby=u")), db.DBStr).Substring(3);
+            Assert.Equal(DateTime.Today, db.Scalar("select dodt from " + head + " where ftno='" + no + "'"));
+            Assert.Equal("it's", db.Scalar("select remark from " + head + " where ftno='" + no + "'"));
         }
 
         private string Carry(string ct, string scarryno = "", string editmode = "1")
@@ -199,6 +204,11 @@ namespace renrato.Tests
             Assert.Equal(0, Count("asgsurpluscarryi where scarryno='" + no + "'") + Count("asgsurpluscarryii where scarryno='" + no + "'"));
 
             Assert.Equal("10", Carry("CZ"));
+
+            // A head without lines is saved and changed on its own.
+            no = Vasgsurpluscarry.SaveItem(Doc(Row("editmode=1;scarryno=;dodt=" + Day + ";doby=u;remark=r;createby=u;lasteditby=u;ctno=CA")), db.DBStr).Substring(3);
+            Assert.Equal("ok:" + no, Vasgsurpluscarry.SaveItem(Doc(Row("editmode=2;scarryno=" + no + ";dodt=" + Day + ";doby=u;remark=r2;lasteditby=u;ctno=CA")), db.DBStr));
+            Assert.Equal("r2/CA", db.Scalar("select remark from asgsurpluscarryh where scarryno='" + no + "'") + "/" + db.Scalar("select ctno from asgsurpluscarryh where scarryno='" + no + "'"));
             Assert.Equal(0, Count("asgsurpluscarryh where ctno='CZ'"));
 
             Flow("SG_REF_CARRY");

@@ -94,6 +94,9 @@ namespace renrato.Tests
             Assert.Equal("one", VaInstant.CheckUser("R4", "U1", db.DBStr));
             Assert.Equal("none", VaInstant.CheckUser("R4", "U2", db.DBStr));
             Assert.Equal("none", VaInstant.CheckUser("R5", "U1", db.DBStr));
+            // A user without display is saved as not shown.
+            Assert.Equal("ok:R7", VaInstant.SaveUser(Doc(Row("editmode=1;refno=R7", Row("sortno=1;userno=U1;lasteditby=me"))), db.DBStr));
+            Assert.Equal("none", VaInstant.CheckUser("R7", "U1", db.DBStr));
 
             // A save replaces the refno's users; editmode 3 removes them.
             Assert.Equal("ok:R4", VaInstant.SaveUser(Doc(Row("editmode=2;refno=R4", Row("sortno=1;userno=U2;display=1;lasteditby=me"))), db.DBStr));
@@ -119,6 +122,7 @@ namespace renrato.Tests
                 "insert asgpinh(ctno,dodt,vendno) values('K9','2024-02-01','V9'); insert asgpini(ctno,partno,qty) values('K9','Z1',5);" +
                 "insert asgpini(ctno,partno,qty) values('K9','Z2',6)");
             Assert.Equal("ok:R6", Save("editmode=1;refno=R6;fseapartno1=Z1;tseapartno1=Z2;fctno7=K9;tctno7=K9;iflock=False"));
+            Assert.ThrowsAny<System.Exception>(() => VaInstant.SetItemRpt("R6", "2024-13-45", db.DBStr));
             VaInstant.SetItemRpt("R6", "2024-12-31", db.DBStr);
             XmlElement[] lines = Rows(VaInstant.GetitemXML("", " and a.refno='R6'", db.DBStr));
             Assert.Equal("Z1/1 Z2/1", string.Join(" ", lines.Select(l => l.GetAttribute("seapartno") + "/" + l.GetAttribute("instant")))); // not category 7
@@ -151,7 +155,7 @@ namespace renrato.Tests
             try
             {
                 ok = VaInstant.SaveItemXML(Doc(Row("editmode=1;cushno=;dodt=2024-05-06;doby=U7;createby=U7;lasteditby=U7",
-                    Child(lines[1], "1", "2", "True"))), db.DBStr);
+                    Child(lines[1], "", "2", "True"))), db.DBStr); // a line with no sortno
                 Assert.Equal("ok:CU2405060002", ok);
                 string no = ok.Substring(3);
                 Assert.Equal(false, db.Scalar("select dook from asgInstantCushh where cushno='" + no + "'"));

@@ -82,6 +82,8 @@ namespace renrato.Tests
 
             Assert.Equal("okEQ1", Vasgequip.SaveItem(Doc(Row(new[] { "editmode", "3", "eqno", "EQ1" })), db.DBStr));
             Assert.Empty(Rows(Vasgequip.GetItem("EQ1", db.DBStr), Top));
+            Assert.Equal("okEQ'2", Vasgequip.SaveItem(Doc(Row(new[] { "editmode", "1", "eqno", "EQ'2", "eqdesc", "O'Neil's press" })), db.DBStr));
+            Assert.Equal("O'Neil's press", Rows(Vasgequip.GetItem("EQ'2", db.DBStr), Top).Single().GetAttribute("eqdesc"));
         }
 
         private static string[] Part(string no, string desc)
@@ -123,6 +125,8 @@ namespace renrato.Tests
 
             Assert.Equal("okSP-1", Vasgpd.SaveItem(Doc(Row(new[] { "editmode", "3", "seapartno", "SP-1" })), db.DBStr));
             Assert.Empty(Rows(Vasgpd.GetItem("SP-1", db.DBStr), Top));
+            SavePart("SP'2", "O'Neil's plate");
+            Assert.Equal("O'Neil's plate", Rows(Vasgpd.GetItem("SP'2", db.DBStr), Top).Single().GetAttribute("seapartdesc"));
         }
 
         private static string Line(string mode, string sortno, string cpartno, string qty, string seqno = "")

@@ -527,6 +527,7 @@ namespace renrato.Components.SG
             catch
             {
                 SqlHelper.SqlRollback(lCmd);
+                throw;
             }
 
         }
@@ -559,9 +560,6 @@ namespace renrato.Components.SG
         {
             XmlElement oNode;
             string refno = "";
-            System.Text.StringBuilder lSb = new System.Text.StringBuilder(lDom.InnerXml);
-            lSb = lSb.Replace("'", "''");
-            lDom.LoadXml(lSb.ToString());
             SqlCommand lCmd = SqlHelper.GetTranCommand1(DBStr);
             try
             {
@@ -570,7 +568,8 @@ namespace renrato.Components.SG
                 XmlNamespaceManager ns = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
                 oNode = (XmlElement)lDom.SelectSingleNode("//z:row", ns);
                 refno = oNode.GetAttribute("refno");
-                lCmd.CommandText = "delete asgInstanthuser where refno='" + refno + "'";
+                lCmd.Parameters.AddWithValue("@refno", refno);
+                lCmd.CommandText = "delete asgInstanthuser where refno=@refno";
                 lCmd.ExecuteNonQuery();
                 XmlNodeList root = lDom.SelectNodes("//z:row/z:row", ns);
                 if (oNode.GetAttribute("editmode") != "3")
@@ -579,8 +578,13 @@ namespace renrato.Components.SG
                     {
                         oNode = (XmlElement)root[i];
                         lCmd.CommandText = "insert asgInstanthuser(refno,sortno,userno,display,lasteditby)" +
-                                    "values( '" + refno + "'," + "N'" + oNode.GetAttribute("sortno") + "'," + "N'" + oNode.GetAttribute("userno") + "'," +
-                                    oNode.GetAttribute("display") + ",N'" + oNode.GetAttribute("lasteditby") + "')";
+                                    "values(@refno,@sortno,@userno,@display,@lasteditby)";
+                        lCmd.Parameters.Clear();
+                        lCmd.Parameters.AddWithValue("@refno", refno);
+                        lCmd.Parameters.AddWithValue("@sortno", oNode.GetAttribute("sortno"));
+                        lCmd.Parameters.AddWithValue("@userno", oNode.GetAttribute("userno"));
+                        lCmd.Parameters.AddWithValue("@display", oNode.GetAttribute("display"));
+                        lCmd.Parameters.AddWithValue("@lasteditby", oNode.GetAttribute("lasteditby"));
                         lCmd.ExecuteNonQuery();
                     }
                 }
@@ -719,6 +723,7 @@ namespace renrato.Components.SG
                         date = DateTime.Today;
                     else
                         date = Convert.ToDateTime(oNode.GetAttribute("dodt"));
+                    if (oNode.GetAttribute("dodt").Length == 0) oNode.SetAttribute("dodt", date.ToString("yyyy-MM-dd"));
                     sGeno = fun.NextSeqno("CUSHION", date, lCmd);
                 }
                 else
@@ -780,7 +785,7 @@ namespace renrato.Components.SG
                                 "'" + sGeno + "'" +
                                 ",'" + oNode.GetAttribute("seapartno") + "'" +
                                 ",N'" + oNode.GetAttribute("seapartdesc") + "'" +
-                                "," + oNode.GetAttribute("sortno") + "," +
+                                ",@sortno," +
                                 "'" + oNode.GetAttribute("orefno") + "'" +
                                 ",'" + TypeCheck.ChkSeqno(oNode.GetAttribute("seqno")) + "'" +
                                 ",'" + TypeCheck.SubString(oNode.GetAttribute("dodt"), 0, 10) + "'" +
@@ -796,7 +801,10 @@ namespace renrato.Components.SG
                                 "," + Convert.ToInt16(Convert.ToBoolean(oNode.GetAttribute("iflock"))) +
                                 ")";
                             s = lCmd.CommandText;
+                            lCmd.Parameters.Clear();
+                            lCmd.Parameters.AddWithValue("@sortno", oNode.GetAttribute("sortno"));
                             lCmd.ExecuteNonQuery();
+                            lCmd.Parameters.Clear();
                             break;
                         case "2":
 

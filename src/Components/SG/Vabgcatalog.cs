@@ -212,6 +212,7 @@ namespace renrato.Components.SG
             XmlElement TmpEle;
             XmlNodeList TmpNodeList;
             string TmpStr = "";
+            bool renumber = false;
 
             SqlCommand cmd = SqlHelper.GetTranCommand1(DBStr);
             try
@@ -274,12 +275,10 @@ namespace renrato.Components.SG
                     {
                         case "1":
                             cmd.Parameters.Clear();
-                            // pk_seq is inserted as 0 and then every row in abgcomplex is
-                            // renumbered from 2 upward (@ddd starts at 1 and is bumped before each
-                            // assignment). With three rows, they end up numbered 2, 3 and 4. So
-                            // any pk_seq a client holds describes the table as it was before the
-                            // last insert or delete.
-                            cmd.CommandText = "insert abgcomplex(pK_seq,code_t,code_s,g_name,low_rate,high_rate,out_rate,reg_rate,tax_rate,other_rate,note_s,control_ma,createby,lasteditby) values(0,@code_t,@code_s,@g_name,@low_rate,@high_rate,@out_rate,@reg_rate,@tax_rate,@other_rate,@note_s,@control_ma,@createby,@lasteditby);declare @ddd numeric ;set @ddd=1; UPDATE  abgcomplex  SET @ddd=pk_seq=@ddd+1 ";
+                            // pk_seq is inserted as 0; the renumbering after the batch gives it its
+                            // number.
+                            cmd.CommandText = "insert abgcomplex(pK_seq,code_t,code_s,g_name,low_rate,high_rate,out_rate,reg_rate,tax_rate,other_rate,note_s,control_ma,createby,lasteditby) values(0,@code_t,@code_s,@g_name,@low_rate,@high_rate,@out_rate,@reg_rate,@tax_rate,@other_rate,@note_s,@control_ma,@createby,@lasteditby)";
+                            renumber = true;
                             cmd.Parameters.AddWithValue("@code_t", TmpEle.GetAttribute("code_t"));
                             cmd.Parameters.AddWithValue("@code_s", code_s);
                             cmd.Parameters.AddWithValue("@g_name", g_name);
@@ -317,15 +316,21 @@ namespace renrato.Components.SG
                             break;
                         case "3":
                             cmd.Parameters.Clear();
-                            // After the delete, the same renumbering runs, so the remaining rows
-                            // close up into 2, 3, 4 and so on. Later rows in this batch that carry
-                            // a pk_seq are matched against the renumbered values, not the ones the
-                            // client read.
-                            cmd.CommandText = "delete abgcomplex where pk_seq=@pk_seq;declare @ddd numeric ;set @ddd=1; UPDATE  abgcomplex  SET @ddd=pk_seq=@ddd+1 ";
+                            cmd.CommandText = "delete abgcomplex where pk_seq=@pk_seq";
+                            renumber = true;
                             cmd.Parameters.AddWithValue("@pk_seq", TmpEle.GetAttribute("pk_seq"));
                             cmd.ExecuteNonQuery();
                             break;
                     }
+                }
+                if (renumber)
+                {
+                    // Once every row of the batch has been matched on the pk_seq the client read,
+                    // every row in abgcomplex is renumbered from 2 upward (@ddd starts at 1 and is
+                    // bumped before each assignment), so the rows close up into 2, 3, 4 and so on.
+                    cmd.Parameters.Clear();
+                    cmd.CommandText = "declare @ddd numeric ;set @ddd=1; UPDATE  abgcomplex  SET @ddd=pk_seq=@ddd+1 ";
+                    cmd.ExecuteNonQuery();
                 }
                 SqlHelper.SqlCommit(cmd);
                 // The reply carries no key because pk_seq values change on every insert or delete.
@@ -350,7 +355,7 @@ namespace renrato.Components.SG
             {
                 // The arguments are handed to the stored procedure by position, so their order
                 // must follow its parameter list.
-                DataSet ds = SqlHelper.ExecuteDataset(DBStr, "asgcatalogsel_sp", fcatalogno, tcatalogno, fpcode_t, tpcode_t, fcode_t, tcode_t, fcode_name);
+                DataSet ds = SqlHelper.ExecuteDataset(DBStr, "asgcatalogsel_sp", fcatalogno, tcatalogno, fpcode_t, tpcode_t, fcode_t, tcode_t, fcode_name, tcode_name);
                 return ConvertXml.NodesToAttributes2(ds);
             }
             catch

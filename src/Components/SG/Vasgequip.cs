@@ -40,58 +40,40 @@ namespace renrato.Components.SG
 		{
 			XmlNamespaceManager nsmgr;
 			XmlElement root;
-			string strxml,rtstr="",eqno="";
+			string rtstr="",eqno="";
 			SqlCommand command=SqlHelper.GetCommand1(DBStr);
 
             #region 编辑
 
             try
 			{
-				strxml=TmpXmlDocument.InnerXml.Replace("'","''");
-				XmlDocument xmldoc=new XmlDocument();
-				xmldoc.LoadXml(strxml);
-				nsmgr=ConvertXml.getNamespaceManager_rsz(xmldoc.NameTable);
-				root=(XmlElement)xmldoc.SelectSingleNode("//rs:data/z:row",nsmgr);//编辑节点
+				nsmgr=ConvertXml.getNamespaceManager_rsz(TmpXmlDocument.NameTable);
+				root=(XmlElement)TmpXmlDocument.SelectSingleNode("//rs:data/z:row",nsmgr);//编辑节点
 				eqno=root.GetAttribute("eqno");
+				command.Parameters.AddWithValue("@eqno", eqno);
+				foreach (string field in new string[] { "eqid", "hsno", "eqdesc", "sizes", "price", "unitno", "currno", "unitno1", "unitno2", "netweight", "GrossWeight", "USEDTO", "limitedyr", "limitedcon", "countryno", "reqtax", "ietax", "remark", "createby", "lasteditby" })
+					command.Parameters.AddWithValue("@" + field, root.GetAttribute(field));
 
 
                 switch (root.GetAttribute("editmode"))
                 {
                     case "1":
-                        if (CheckValue(command, "abgequipment", "eqno=N'" + eqno + "'") != "none")
+                        if (CheckValue(command, "abgequipment", "eqno=@eqno") != "none")
                         {
                             SqlHelper.EndCommand(command);
                             return "10";
                         }
                         command.CommandText = "insert into abgequipment(eqid,eqno,hsno,eqdesc,sizes,price,unitno,curno,unitno1,unitno2,netweight,GrossWeight,USEDTO,limitedyr,limitedcon,countryno,reqtax,ietax,remark,createby, lasteditby) "
-                        + "values('" + root.GetAttribute("eqid") + "',N'" + eqno + "',N'" + root.GetAttribute("hsno") + "',N'" + root.GetAttribute("eqdesc") + "',N'" + root.GetAttribute("sizes") + "',N'" + root.GetAttribute("price") + "',N'" + root.GetAttribute("unitno") + "',N'" + root.GetAttribute("currno") + "','"
-                        + root.GetAttribute("unitno1") + "',N'" + root.GetAttribute("unitno2") + "',N'" + root.GetAttribute("netweight") + "',N'" + root.GetAttribute("GrossWeight") + "',N'" + root.GetAttribute("USEDTO") + "',N'" + root.GetAttribute("limitedyr") + "',N'" + root.GetAttribute("limitedcon") + "',N'"
-                        + root.GetAttribute("countryno") + "',N'" + root.GetAttribute("reqtax") + "',N'" + root.GetAttribute("ietax") + "',N'" + root.GetAttribute("remark") + "',N'" + root.GetAttribute("createby") + "',N'" + root.GetAttribute("lasteditby") + "')";
+                        + "values(@eqid,@eqno,@hsno,@eqdesc,@sizes,@price,@unitno,@currno,@unitno1,@unitno2,@netweight,@GrossWeight,@USEDTO,@limitedyr,@limitedcon,@countryno,@reqtax,@ietax,@remark,@createby,@lasteditby)";
                         command.ExecuteNonQuery();
                         break;
 
                     #region 修改
 
                     case "2":
-                        command.CommandText = "update abgequipment set eqid=N'" + root.GetAttribute("eqid")
-                        + "',hsno=N'" + root.GetAttribute("hsno") + "',eqdesc=N'" + root.GetAttribute("eqdesc")
-                        + "',sizes=N'" + root.GetAttribute("sizes")
-                        + "',price=N'" + root.GetAttribute("price")
-                        + "',unitno=N'" + root.GetAttribute("unitno")
-                        + "',curno=N'" + root.GetAttribute("currno")
-                        + "',unitno1=N'" + root.GetAttribute("unitno1")
-                        + "', unitno2=N'" + root.GetAttribute("unitno2")
-                        + "',netweight=N'" + root.GetAttribute("netweight")
-                        + "',GrossWeight=N'" + root.GetAttribute("GrossWeight")
-                        + "',USEDTO=N'" + root.GetAttribute("USEDTO")
-                        + "',limitedyr=N'" + root.GetAttribute("limitedyr")
-                        + "',limitedcon=N'" + root.GetAttribute("limitedcon")
-                        + "',countryno=N'" + root.GetAttribute("countryno")
-                        + "',reqtax=N'" + root.GetAttribute("reqtax")
-                        + "',ietax=N'" + root.GetAttribute("ietax")
-                        + "',remark=N'" + root.GetAttribute("remark")
-                        + "',lasteditby=N'" + root.GetAttribute("lasteditby")
-                        + "',lasteditdt=getdate() where eqno=N'" + eqno + "'";
+                        command.CommandText = "update abgequipment set eqid=@eqid,hsno=@hsno,eqdesc=@eqdesc,sizes=@sizes,price=@price,unitno=@unitno,curno=@currno,unitno1=@unitno1,"
+                        + "unitno2=@unitno2,netweight=@netweight,GrossWeight=@GrossWeight,USEDTO=@USEDTO,limitedyr=@limitedyr,limitedcon=@limitedcon,countryno=@countryno,"
+                        + "reqtax=@reqtax,ietax=@ietax,remark=@remark,lasteditby=@lasteditby,lasteditdt=getdate() where eqno=@eqno";
                         command.ExecuteNonQuery();
                         break;
 
@@ -99,7 +81,7 @@ namespace renrato.Components.SG
 
                     #region 刪除
                     case "3":
-                        command.CommandText = "delete abgequipment where eqno=N'" + eqno + "'";
+                        command.CommandText = "delete abgequipment where eqno=@eqno";
                         command.ExecuteNonQuery();
                         break;
 
@@ -138,7 +120,7 @@ namespace renrato.Components.SG
             }
             catch
             {
-                return "";
+                throw;
             }
         }
 

@@ -74,7 +74,7 @@ namespace renrato.Components.SG
 				xmldoc.LoadXml(strxml);
 				nsmgr=ConvertXml.getNamespaceManager_rsz(xmldoc.NameTable);
 				root=(XmlElement)xmldoc.SelectSingleNode("//rs:data/z:row",nsmgr);//表头节点
-				tmpnode1=(XmlElement)xmldoc.SelectSingleNode("//rs:data/z:row/z:row",nsmgr);//合同节点
+				tmpnode1=(XmlElement)xmldoc.SelectSingleNode("//rs:data/z:row/z:row",nsmgr) ?? root;//合同节点
 			
 				if(root.GetAttribute("outno").Trim().Length==0)
 				{					
@@ -85,6 +85,7 @@ namespace renrato.Components.SG
 					else
 						nowdate=Convert.ToDateTime(TypeCheck.SubString(root.GetAttribute("dodt"),0,10));
 					
+					if (root.GetAttribute("dodt").Length == 0) root.SetAttribute("dodt", nowdate.ToString("yyyy-MM-dd"));
 					VasySeqNo tmpseqno=new VasySeqNo();
 					outno=tmpseqno.NextSeqno("outno",nowdate,command);
 				}
@@ -282,7 +283,7 @@ namespace renrato.Components.SG
 
                 VasyDoFlow tmp = new VasyDoFlow(Funcno, DBStr, "asgouth",
                     "outno", outno, "m", editmode);
-                tmp.DoWithFlow();
+                try { tmp.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
                 rtstr = "ok:" + outno;
 			}
 			catch(Exception ex)

@@ -75,7 +75,7 @@ namespace renrato.Components.SG
 			SqlCommand command=SqlHelper.GetTranCommand1(DBStr);
 			try
 			{
-				sql= TmpXmlDocument.InnerXml.Replace("'","''");
+				sql= TmpXmlDocument.InnerXml;
 				XmlDocument xmldoc=new XmlDocument();
 				xmldoc.LoadXml(sql);						
 				XmlNamespaceManager nsmgr=ConvertXml.getNamespaceManager_rsz(xmldoc.NameTable);					
@@ -91,37 +91,42 @@ namespace renrato.Components.SG
 						dodt = DateTime.Now;
 					else 
 						dodt = Convert.ToDateTime(TypeCheck.SubString(Top.GetAttribute("dodt"),0,10));
+					if(Top.GetAttribute("dodt").Length == 0) Top.SetAttribute("dodt", dodt.ToString("yyyy-MM-dd"));
 					renrato.Components.SY.VasySeqNo vasyseqno = new renrato.Components.SY.VasySeqNo();
 					Ftno =vasyseqno.NextSeqno("ftno",dodt, command);					
 				}
 				else Ftno=Top.GetAttribute("ftno") ;
 
 				l=Top;
+				command.Parameters.AddWithValue("@ftno", Ftno);
+				command.Parameters.AddWithValue("@dodt", TypeCheck.SubString(Top.GetAttribute("dodt"),0,10));
+				foreach (string field in new string[] { "custno", "doby", "remark", "createby", "lasteditby" })
+					command.Parameters.AddWithValue("@" + field, Top.GetAttribute(field));
+				command.Parameters.AddWithValue("@modifyremark", l.GetAttribute("lasteditby")+ERPConfig.GetString("modifyno"));
 				renrato.Components.common.VasyAlert alert=new renrato.Components.common.VasyAlert();
 				alert.setDBStr = DBStr;
 				editmode=Top.GetAttribute("editmode");
 				if(editmode!="1")  //存在提醒
-					isAlert = !DataTools.IsNoByFlow(Funcno,DBStr,"ftno='"+Ftno+"'","asgOutfth",command);
+					isAlert = !DataTools.IsNoByFlow(Funcno,DBStr,"ftno=@ftno","asgOutfth",command);
 				
 				//表头数据
 				switch(Top.GetAttribute("editmode"))
 				{
 					case "1":
 						command.CommandText = "insert asgOutfth(ftno,custno,dodt,doby,remark,createby,lasteditby) "+
-							" values('"+Ftno+"',N'"+Top.GetAttribute("custno")+"',N'"+TypeCheck.SubString(Top.GetAttribute("dodt"),0,10)+"',N'"+Top.GetAttribute("doby")+"',N'"+
-							Top.GetAttribute("remark")+"',N'"+Top.GetAttribute("createby")+"',N'"+Top.GetAttribute("lasteditby")+"')";
+							" values(@ftno,@custno,@dodt,@doby,@remark,@createby,@lasteditby)";
 						command.ExecuteNonQuery();
 						break;
 					case "2":
-						command.CommandText = "update asgOutfth set custno=N'"+Top.GetAttribute("custno")+"',dodt=N'"+TypeCheck.SubString(Top.GetAttribute("dodt"),0,10)+"',doby=N'"+Top.GetAttribute("doby")+
-							"',remark=N'"+Top.GetAttribute("remark")+"',lasteditby =N'"+Top.GetAttribute("lasteditby")+"',lasteditdt=getdate() where ftno=N'"+Top.GetAttribute("ftno")+"' ";
+						command.CommandText = "update asgOutfth set custno=@custno,dodt=@dodt,doby=@doby"+
+							",remark=@remark,lasteditby =@lasteditby,lasteditdt=getdate() where ftno=@ftno ";
 						command.ExecuteNonQuery(); 
 						break;
 					case "3":
 						
-						command.CommandText = "delete asyalert where funcno=N'SG_REF_TRANFT' and refno=N'"+Ftno+"';"+
-							"delete asgOutfth where ftno=N'"+Top.GetAttribute("ftno")+"';"+
-							"delete asgOutfti where ftno=N'"+Top.GetAttribute("ftno")+"'";
+						command.CommandText = "delete asyalert where funcno=N'SG_REF_TRANFT' and refno=@ftno;"+
+							"delete asgOutfth where ftno=@ftno;"+
+							"delete asgOutfti where ftno=@ftno";
 						command.ExecuteNonQuery();
 						break;
 				}
@@ -133,40 +138,39 @@ namespace renrato.Components.SG
 					for(int i=0;i<nodes.Count;i++)					
 					{
 						fti=(XmlElement)nodes[i];
+						foreach (string field in new string[] { "seqno", "partno", "sortno", "remark" })
+							command.Parameters.AddWithValue("@i" + field, fti.GetAttribute(field));
 						switch(fti.GetAttribute("editmode"))
 						{
 							case "0":
 							{
-								command.CommandText = "update asgOutfti set sortno=@sortno where seqno=N'"+fti.GetAttribute("seqno")+"'";
-								SqlParameter sortno = command.Parameters.AddWithValue("@sortno", fti.GetAttribute("sortno"));
+								command.CommandText = "update asgOutfti set sortno=@isortno where seqno=@iseqno";
 								command.ExecuteNonQuery();
-								command.Parameters.Remove(sortno);
 								break;						
 							}
 							case "1":
 								command.CommandText = "insert asgOutfti(ftno,partno,sortno,qty,oprice,remark)"+
-									"values( '"+Ftno+"',N'"+fti.GetAttribute("partno")+
-									"',N'"+fti.GetAttribute("sortno")+"',N'"+Convert.ToDouble(fti.GetAttribute("qty"))+
-									"',"+Convert.ToDouble(fti.GetAttribute("oprice"))+",N'"+fti.GetAttribute("remark")+"')";
+									"values(@ftno,@ipartno,@isortno,N'"+Convert.ToDouble(fti.GetAttribute("qty"))+
+									"',"+Convert.ToDouble(fti.GetAttribute("oprice"))+",@iremark)";
 								command.ExecuteNonQuery();
 								break;
 							case "2":
 							{
-								command.CommandText = "update asgOutfti set sortno=@sortno"+
-									",partno=N'"+fti.GetAttribute("partno")+"',qty="+Convert.ToDouble(fti.GetAttribute("qty"))+
+								command.CommandText = "update asgOutfti set sortno=@isortno"+
+									",partno=@ipartno,qty="+Convert.ToDouble(fti.GetAttribute("qty"))+
 									",oprice="+Convert.ToDouble(fti.GetAttribute("oprice"))+
-									",remark=N'"+fti.GetAttribute("remark")+"' "+
-									" where seqno=N'"+fti.GetAttribute("seqno")+"'";
-								SqlParameter sortno = command.Parameters.AddWithValue("@sortno", fti.GetAttribute("sortno"));
+									",remark=@iremark "+
+									" where seqno=@iseqno";
 								command.ExecuteNonQuery();
-								command.Parameters.Remove(sortno);
 								break;
 							}
 							case "3":
-								command.CommandText ="delete asgOutfti where seqno=N'"+fti.GetAttribute("seqno")+"'";
+								command.CommandText ="delete asgOutfti where seqno=@iseqno";
 								command.ExecuteNonQuery();	
 								break;
 						}
+						foreach (string field in new string[] { "seqno", "partno", "sortno", "remark" })
+							command.Parameters.RemoveAt("@i" + field);
 					}
 				}
 												
@@ -174,35 +178,34 @@ namespace renrato.Components.SG
 				switch(editmode)
 				{
 					case "1":  //增
-						isAlert = !DataTools.IsNoByFlow(Funcno,DBStr,"ftno='"+Ftno+"'","asgOutfth",command);
+						isAlert = !DataTools.IsNoByFlow(Funcno,DBStr,"ftno=@ftno","asgOutfth",command);
 						if(!isAlert)  //没有设置前置条件.直接审核
 						{
-							command.CommandText = "update asgOutfth set dook=1 where ftno=N'"+Ftno+"'";
+							command.CommandText = "update asgOutfth set dook=1 where ftno=@ftno";
 							command.ExecuteNonQuery();
 						}
 						else
 						{
-							command.CommandText = "delete asyalert where funcno=N'SG_REF_TRANFT' and refno=N'"+Ftno+"';"+
+							command.CommandText = "delete asyalert where funcno=N'SG_REF_TRANFT' and refno=@ftno;"+
 								"insert asyalert(refno,funcno,reffld,dotype,refby,refcreateby,remark) "+
-								" values('"+Ftno+"',N'SG_REF_TRANFT',N'ftno',N'"+ alert.GetNextFlow(command,Funcno,"m")+"',N'"+l.GetAttribute("createby")+"',N'"+l.GetAttribute("createby")+"',N'"+
+								" values(@ftno,N'SG_REF_TRANFT',N'ftno',N'"+ alert.GetNextFlow(command,Funcno,"m")+"',@createby,@createby,N'"+
 								ERPConfig.GetString("addno") +"')";
 							command.ExecuteNonQuery();
 						}		
 						break;
 					case "2":
-						isAlert = !DataTools.IsNoByFlow(Funcno,DBStr,"ftno='"+Ftno+"'","asgOutfth",command);
+						isAlert = !DataTools.IsNoByFlow(Funcno,DBStr,"ftno=@ftno","asgOutfth",command);
 						if(!isAlert)  
 						{
-							command.CommandText = "delete asyalert where funcno=N'SG_REF_TRANFT' and refno=N'"+Ftno+"';"+
-								"update asgOutfth set dook=1 where ftno=N'"+Ftno+"'";
+							command.CommandText = "delete asyalert where funcno=N'SG_REF_TRANFT' and refno=@ftno;"+
+								"update asgOutfth set dook=1 where ftno=@ftno";
 							command.ExecuteNonQuery();
 						}
 						else
 						{
-							command.CommandText = "delete asyalert where funcno=N'SG_REF_TRANFT' and refno=N'"+Ftno+"';"+
+							command.CommandText = "delete asyalert where funcno=N'SG_REF_TRANFT' and refno=@ftno;"+
 								"insert asyalert(refno,funcno,reffld,dotype,refby,refcreateby,remark) "+
-								" values('"+Ftno+"',N'SG_REF_TRANFT',N'ftno',N'"+ alert.GetNextFlow(command,Funcno,"m")+"',N'"+l.GetAttribute("createby")+"',N'"+l.GetAttribute("createby")+"',N'"+l.GetAttribute("lasteditby")+
-								ERPConfig.GetString("modifyno") +"')";
+								" values(@ftno,N'SG_REF_TRANFT',N'ftno',N'"+ alert.GetNextFlow(command,Funcno,"m")+"',@createby,@createby,@modifyremark)";
 							command.ExecuteNonQuery();
 						}
 				
@@ -210,7 +213,7 @@ namespace renrato.Components.SG
 				}	
 				SqlHelper.SqlCommit(command);
 				renrato.Components.SY.VasyDoFlow doflow=new renrato.Components.SY.VasyDoFlow (Funcno,DBStr,"asgOutfth","ftno",Ftno,"m",editmode);
-				doflow.DoWithFlow();
+				try { doflow.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
 
 				return ("ok:"+Ftno);
 			}

@@ -34,63 +34,38 @@ namespace renrato.Components.SG
 	
 			string RtnStr="";
 			string seapartno="";
-			string sql="";	
 			SqlCommand command=SqlHelper.GetCommand1(DBStr);
 			try
 			{
-				sql= TmpXmlDocument.InnerXml.Replace("'","''");
-				XmlDocument xmldoc=new XmlDocument();
-				xmldoc.LoadXml(sql);						
-				XmlNamespaceManager nsmgr=renrato.Components.common.ConvertXml.getNamespaceManager_rsz(xmldoc.NameTable);					
+				XmlNamespaceManager nsmgr=renrato.Components.common.ConvertXml.getNamespaceManager_rsz(TmpXmlDocument.NameTable);
 
-				l=(XmlElement)xmldoc.SelectSingleNode("//rs:data/z:row",nsmgr);
+				l=(XmlElement)TmpXmlDocument.SelectSingleNode("//rs:data/z:row",nsmgr);
 				seapartno=l.GetAttribute("seapartno");
+				command.Parameters.AddWithValue("@seapartno", seapartno);
+				foreach (string field in new string[] { "g_type", "g_code", "parents_no", "level_l", "g_code_t", "seapartdesc", "eseapartdesc", "sizes", "seaunit", "unit1", "unit1rate", "unit2", "unit2rate", "packunit", "packunitrate", "weight", "seaprice", "seacurcode", "countryno", "seatax", "remark1", "remark2", "createby", "lasteditby" })
+					command.Parameters.AddWithValue("@" + field, l.GetAttribute(field));
 				switch(l.GetAttribute("editmode"))
 				{
 					case "1":
-						if (CheckValue(command,"abaseapart","seapartno='"+seapartno +"'")!="none")
+						if (CheckValue(command,"abaseapart","seapartno=@seapartno")!="none")
 						 {
 								SqlHelper.EndCommand(command);
 								return "10";
 						 }
 
 						command.CommandText = "insert into abaseapart(seapartno,g_type,g_code,parents_no,level_l,g_code_t,seapartdesc,eseapartdesc,sizes,seaunit,unit1,unit1rate,unit2,unit2rate,packunit,packunitrate,weight,seaprice,seacurcode,countryno,seatax,remark1,remark2,createby,lasteditby)"+
-							" values('"+seapartno+"','"+l.GetAttribute("g_type") +"','"+l.GetAttribute("g_code") +"','"+l.GetAttribute("parents_no") +"','"+l.GetAttribute("level_l") +"','"+l.GetAttribute("g_code_t") +"',N'"+l.GetAttribute("seapartdesc") +"','"+l.GetAttribute("eseapartdesc") +"',N'"+l.GetAttribute("sizes") +"','"+l.GetAttribute("seaunit") +
-							"','"+l.GetAttribute("unit1") +" "+"', '"+l.GetAttribute("unit1rate") +"','"+l.GetAttribute("unit2") +"','"+l.GetAttribute("unit2rate") +"','"+l.GetAttribute("packunit") +"','"+l.GetAttribute("packunitrate") +"','"+l.GetAttribute("weight") +"','"+l.GetAttribute("seaprice") +"','"+
-							l.GetAttribute("seacurcode") +"','"+l.GetAttribute("countryno") +"','"+l.GetAttribute("seatax") +"',N'"+l.GetAttribute("remark1") +"',N'"+l.GetAttribute("remark2") +"','"+l.GetAttribute("createby") +"','"+l.GetAttribute("lasteditby") +"')";
+							" values(@seapartno,@g_type,@g_code,@parents_no,@level_l,@g_code_t,@seapartdesc,@eseapartdesc,@sizes,@seaunit,@unit1,@unit1rate,@unit2,@unit2rate,@packunit,@packunitrate,@weight,@seaprice,@seacurcode,@countryno,@seatax,@remark1,@remark2,@createby,@lasteditby)";
 						command.ExecuteNonQuery();			
 						break;
 					case "2":
-						command.CommandText="update abaseapart set g_type='"+l.GetAttribute("g_type") +"',g_code='"+l.GetAttribute("g_code") +"',"+
-							" parents_no='"+l.GetAttribute("parents_no") +"',"+
-							"  level_l='"+l.GetAttribute("level_l") +"',"+
-							"  g_code_t='"+l.GetAttribute("g_code_t") +"',"+
-							" seapartdesc=N'"+l.GetAttribute("seapartdesc") +"',"+
-							" eseapartdesc='"+l.GetAttribute("eseapartdesc") +"',"+
-							" sizes=N'"+l.GetAttribute("sizes") +"',"+
-							" seaunit='"+l.GetAttribute("seaunit") +"',"+
-							"unit1='"+l.GetAttribute("unit1") +"',"+
-							" unit1rate=@unit1rate,"+
-							"  unit2='"+l.GetAttribute("unit2") +"',"+
-							" unit2rate=@unit2rate,"+
-							"packunit='"+l.GetAttribute("packunit") +"',"+
-							"packunitrate=@packunitrate,"+
-							"weight='"+l.GetAttribute("weight") +"',"+
-							"seaprice='"+l.GetAttribute("seaprice") +"',"+
-							" seacurcode='"+l.GetAttribute("seacurcode") +"',"+
-							"countryno='"+l.GetAttribute("countryno") +"',"+
-							"  seatax='"+l.GetAttribute("seatax") +"',"+
-							"remark1=N'"+l.GetAttribute("remark1") +"',"+
-							"remark2=N'"+l.GetAttribute("remark2") +"',"+
-							"lasteditby='"+l.GetAttribute("lasteditby") +"'"+
-							"  where seapartno='"+seapartno+"'";
-						command.Parameters.AddWithValue("@unit1rate", l.GetAttribute("unit1rate"));
-						command.Parameters.AddWithValue("@unit2rate", l.GetAttribute("unit2rate"));
-						command.Parameters.AddWithValue("@packunitrate", l.GetAttribute("packunitrate"));
+						command.CommandText="update abaseapart set g_type=@g_type,g_code=@g_code,parents_no=@parents_no,level_l=@level_l,g_code_t=@g_code_t,seapartdesc=@seapartdesc,"+
+							"eseapartdesc=@eseapartdesc,sizes=@sizes,seaunit=@seaunit,unit1=@unit1,unit1rate=@unit1rate,unit2=@unit2,unit2rate=@unit2rate,packunit=@packunit,"+
+							"packunitrate=@packunitrate,weight=@weight,seaprice=@seaprice,seacurcode=@seacurcode,countryno=@countryno,seatax=@seatax,remark1=@remark1,remark2=@remark2,"+
+							"lasteditby=@lasteditby where seapartno=@seapartno";
 						command.ExecuteNonQuery();			
 						break;
 					case "3":
-						command.CommandText = "delete abaseapart where seapartno='"+seapartno+"'";
+						command.CommandText = "delete abaseapart where seapartno=@seapartno";
 						command.ExecuteNonQuery();			
 						break;
 				}	
@@ -124,7 +99,7 @@ namespace renrato.Components.SG
 			}
 			catch
 			{
-				return ("");
+				throw;
 			}	
 		}
 	}

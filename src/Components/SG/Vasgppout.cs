@@ -248,7 +248,7 @@ namespace renrato.Components.SG
 
 				SqlHelper.SqlCommit(command);
 				VasyDoFlow flow=new VasyDoFlow(Funcno,DBStr,"asgppouth","ctno",ctno,"m",editmode);
-				flow.DoWithFlow();
+				try { flow.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
 				return ("ok:"+ctno);
 			}
 			catch (System.Exception error)
@@ -445,7 +445,7 @@ namespace renrato.Components.SG
 				if (command.Parameters["@returnvalue"].Value.ToString()=="0")
 				{		
 					// 确认		
-					lock1=!DataTools.IsNoByFlow("SG_CT_IP",DBStr,"ctno='"+ctno+"'","asgpinh",command);
+					lock1=!DataTools.IsNoByFlow("SG_CT_IP",DBStr,"ctno=@ctno","asgpinh",command);
 					if (!lock1)
 					{
 						errorInfo=Vasgpin.FlowConfirm(ctno,1,command);

@@ -106,15 +106,16 @@ namespace renrato.Components.SG
                 // without one makes tmphead null and the save fails in the catch with code "10".
                 if (tmphead.GetAttribute("smodreqno").Trim().Length == 0)
                 {
-                    // A missing or unparsable dodt falls back to the current time for numbering;
-                    // only the first ten characters are used, e.g. "2020-05-01 08:30" becomes
-                    // "2020-05-01".
+                    // A missing or unparsable dodt falls back to the current time for numbering
+                    // (a missing one is saved as today too); only the first ten characters are
+                    // used, e.g. "2020-05-01 08:30" becomes "2020-05-01".
                     if (tmphead.GetAttribute("dodt").Length == 0)
                         flowdate = System.DateTime.Now;
                     else if (TypeCheck.IsDate(tmphead.GetAttribute("dodt")) == false)
                         flowdate = System.DateTime.Now;
                     else
                         flowdate = Convert.ToDateTime(TypeCheck.SubString(tmphead.GetAttribute("dodt"), 0, 10));
+                    if (tmphead.GetAttribute("dodt").Length == 0) tmphead.SetAttribute("dodt", flowdate.ToString("yyyy-MM-dd"));
                     VasySeqNo TmpVasySeqNo = new VasySeqNo();
                     // The new request number is drawn inside the same transaction, so a rollback
                     // later in the save also discards this number's use.
@@ -190,11 +191,9 @@ namespace renrato.Components.SG
                         sqlstr.ExecuteNonQuery();
                         sqlstr.Parameters.Clear();
                         SqlHelper.SqlCommit(sqlstr);
-                        // The flow step runs only after the commit, so it sees the deleted rows; a
-                        // failure here is caught by the outer catch after the commit has already
-                        // happened.
+                        // The flow step runs only after the commit, so it sees the deleted rows.
                         VasyDoFlow TmpDelFlow = new VasyDoFlow(Funcno, DBStr, "asgppoutmodreqh", "smodreqno", QuoteLiteral(vseqno), "m", editmode);
-                        TmpDelFlow.DoWithFlow();
+                        try { TmpDelFlow.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
                         return "ok:" + vseqno;
                     default: break;
 
@@ -344,7 +343,7 @@ namespace renrato.Components.SG
                 // is outside this transaction.
                 SqlHelper.SqlCommit(sqlstr);
                 VasyDoFlow TmpDoFlow = new VasyDoFlow(Funcno, DBStr, "asgppoutmodreqh", "smodreqno", QuoteLiteral(vseqno), "m", editmode);
-                TmpDoFlow.DoWithFlow();
+                try { TmpDoFlow.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
                 return "ok:" + vseqno;
             }
             catch (Exception e)

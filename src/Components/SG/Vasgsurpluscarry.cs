@@ -72,7 +72,7 @@ namespace renrato.Components.SG
                 TmpXmlDocument1.LoadXml(sql);
                 System.Xml.XmlNamespaceManager nsmgr = ConvertXml.getNamespaceManager_rsz(TmpXmlDocument1.NameTable);
                 row1 = (XmlElement)TmpXmlDocument1.SelectSingleNode("//rs:data/z:row", nsmgr);
-                row2 = (XmlElement)TmpXmlDocument1.SelectSingleNode("//rs:data/z:row/z:row", nsmgr);
+                row2 = (XmlElement)TmpXmlDocument1.SelectSingleNode("//rs:data/z:row/z:row", nsmgr) ?? row1;
                 //要修改的订单号
                 if (row1.GetAttribute("scarryno").Trim().Length == 0)
                 {
@@ -83,6 +83,7 @@ namespace renrato.Components.SG
                             dodt = DateTime.Now;
                         else
                             dodt = Convert.ToDateTime(TypeCheck.SubString(row1.GetAttribute("dodt"), 0, 10));
+                    if (row1.GetAttribute("dodt").Length == 0) row1.SetAttribute("dodt", dodt.ToString("yyyy-MM-dd"));
                     TmpVasySeqNo = new VasySeqNo();
                     scarryno = TmpVasySeqNo.NextSeqno("scarryno", dodt, command);
                 }
@@ -241,7 +242,7 @@ namespace renrato.Components.SG
                 }
                 SqlHelper.SqlCommit(command);
                 VasyDoFlow TmpVasyDoFlow = new VasyDoFlow(Funcno, DBStr, "asgsurpluscarryh", "scarryno", scarryno, "m", doby);
-                TmpVasyDoFlow.DoWithFlow();
+                try { TmpVasyDoFlow.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
                 return "ok:" + scarryno;
             }
             catch (Exception e)

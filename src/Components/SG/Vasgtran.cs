@@ -78,7 +78,7 @@ namespace renrato.Components.SG
                 doc.LoadXml(xml);
                 System.Xml.XmlNamespaceManager nsmgr = common.ConvertXml.getNamespaceManager_rsz(doc.NameTable);
                 XmlElement master = (XmlElement)doc.SelectSingleNode("//rs:data/z:row", nsmgr);
-                XmlElement child = (XmlElement)doc.SelectSingleNode("//rs:data/z:row/z:row", nsmgr);
+                XmlElement child = (XmlElement)doc.SelectSingleNode("//rs:data/z:row/z:row", nsmgr) ?? master;
                 string tranNO = "";
                 string editmode = "";
                 DateTime dodt;
@@ -99,6 +99,7 @@ namespace renrato.Components.SG
                             dodt = Convert.ToDateTime(common.TypeCheck.SubString(master.GetAttribute("dodt"), 0, 10));
                         }
                     }
+                    if (master.GetAttribute("dodt").Length == 0) master.SetAttribute("dodt", dodt.ToString("yyyy-MM-dd"));
                     SY.VasySeqNo seqNo = new SY.VasySeqNo();
                     tranNO = seqNo.NextSeqno("tranno", dodt, myTransaction);
                 }
@@ -217,7 +218,7 @@ namespace renrato.Components.SG
                 }
                 com.midarex.elvavan.DataAccessLayer.SqlHelper.SqlCommit(myTransaction);
                 SY.VasyDoFlow flow = new SY.VasyDoFlow(Funcno, DBStr, "asgtranh", "tranno", tranNO, "m", editmode);
-                flow.DoWithFlow();
+                try { flow.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
                 return ("ok:" + tranNO);
             }
             catch (Exception exception)

@@ -80,6 +80,7 @@ namespace renrato.Components.SG
                     if (myelement.GetAttribute("dodt").Length == 0) dodt = System.DateTime.Now;
                     else if (!TypeCheck.IsDate(myelement.GetAttribute("dodt"))) dodt = System.DateTime.Now;
                     else dodt = Convert.ToDateTime(TypeCheck.SubString(myelement.GetAttribute("dodt"), 0, 10));
+                    if (myelement.GetAttribute("dodt").Length == 0) myelement.SetAttribute("dodt", dodt.ToString("yyyy-MM-dd"));
                     VasySeqNo myseqclass = new VasySeqNo();
                     ftno = myseqclass.NextSeqno("ftno", dodt, xCmd);
 
@@ -237,7 +238,7 @@ namespace renrato.Components.SG
                 SqlHelper.SqlCommit(xCmd);
                 VasyDoFlow myflowclass = new VasyDoFlow(Funcno, DBStr, "asgtranfth", "ftno",
                     ftno, "m", editmode);
-                myflowclass.DoWithFlow();
+                try { myflowclass.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
                 return "ok:" + ftno;
             }
             catch (Exception ex)

@@ -89,7 +89,7 @@ namespace renrato.Components.SG
                 }
                 #endregion
                 SqlHelper.EndCommand(xCmd);
-                return "ok" + catalogno;
+                return "ok" + catalogno.Replace("''", "'");
             }
             catch
             {

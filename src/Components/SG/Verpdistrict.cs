@@ -89,7 +89,7 @@ namespace renrato.Components.SG
                 }
                 #endregion
                 SqlHelper.EndCommand(xCmd);
-                return "ok" + distno;
+                return "ok" + distno.Replace("''", "'");
             }
             catch
             {

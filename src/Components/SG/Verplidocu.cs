@@ -87,7 +87,7 @@ namespace renrato.Components.SG
                 }
                 #endregion
                 SqlHelper.EndCommand(xCmd);
-                return "ok" + lidocuno;
+                return "ok" + lidocuno.Replace("''", "'");
             }
             catch
             {

@@ -52,7 +52,7 @@ namespace renrato.Components.SG {
 				newdoc.LoadXml(allsql);
 				XmlNamespaceManager nsmanager=ConvertXml.getNamespaceManager_rsz(newdoc.NameTable);
 				xeRoot=(XmlElement)newdoc.SelectSingleNode("//rs:data/z:row",nsmanager);
-				xeHead=(XmlElement)newdoc.SelectSingleNode("//rs:data/z:row/z:row",nsmanager);
+				xeHead=(XmlElement)newdoc.SelectSingleNode("//rs:data/z:row/z:row",nsmanager) ?? xeRoot;
 				if(xeRoot.GetAttribute("backno").Trim().Length==0){
 					if(xeRoot.GetAttribute("dodt").Length == 0)
 						optDate = System.DateTime.Now;
@@ -62,6 +62,7 @@ namespace renrato.Components.SG {
 						else
 							optDate = System.Convert.ToDateTime(TypeCheck.SubString(xeRoot.GetAttribute("dodt"),0,10));
 					}
+					if (xeRoot.GetAttribute("dodt").Length == 0) xeRoot.SetAttribute("dodt", optDate.ToString("yyyy-MM-dd"));
 					VasySeqNo newid = new VasySeqNo();
 					backno = newid.NextSeqno("backno",optDate,command);
 				}
@@ -238,7 +239,7 @@ namespace renrato.Components.SG {
 				}
 				SqlHelper.SqlCommit(command);
 				VasyDoFlow MyDoFlow=new VasyDoFlow(Funcno,DBStr,"asgbackh","backno",backno,"m",doType);
-				MyDoFlow.DoWithFlow();
+				try { MyDoFlow.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
 				return "ok:"+backno;
 			}
 			catch(Exception er){

@@ -17,6 +17,7 @@ namespace renrato.fant.SG
         private void Page_Load(object sender, System.EventArgs e)
         {
             XmlDocument TmpXmlDocument = new XmlDocument();
+            TmpXmlDocument.XmlResolver = null;
             TmpXmlDocument.Load(Request.InputStream);
             
             string DBStr = (string)Session["DBStr"];
