@@ -283,7 +283,7 @@ namespace renrato.Components.SG
 
                 VasyDoFlow tmp = new VasyDoFlow(Funcno, DBStr, "asgouth",
                     "outno", outno, "m", editmode);
-                try { tmp.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
+                tmp.DoWithFlow();
                 rtstr = "ok:" + outno;
 			}
 			catch(Exception ex)

@@ -135,10 +135,11 @@ namespace renrato.Components.SG
 				if(editmode!="3")
 				{
 					nodes=xmldoc.SelectNodes("//rs:data/z:row/z:row",nsmgr);
+					string[] lineFields = { "seqno", "partno", "sortno", "remark" };
 					for(int i=0;i<nodes.Count;i++)					
 					{
 						fti=(XmlElement)nodes[i];
-						foreach (string field in new string[] { "seqno", "partno", "sortno", "remark" })
+						foreach (string field in lineFields)
 							command.Parameters.AddWithValue("@i" + field, fti.GetAttribute(field));
 						switch(fti.GetAttribute("editmode"))
 						{
@@ -169,7 +170,7 @@ namespace renrato.Components.SG
 								command.ExecuteNonQuery();	
 								break;
 						}
-						foreach (string field in new string[] { "seqno", "partno", "sortno", "remark" })
+						foreach (string field in lineFields)
 							command.Parameters.RemoveAt("@i" + field);
 					}
 				}
@@ -213,7 +214,7 @@ namespace renrato.Components.SG
 				}	
 				SqlHelper.SqlCommit(command);
 				renrato.Components.SY.VasyDoFlow doflow=new renrato.Components.SY.VasyDoFlow (Funcno,DBStr,"asgOutfth","ftno",Ftno,"m",editmode);
-				try { doflow.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
+				doflow.DoWithFlow();
 
 				return ("ok:"+Ftno);
 			}

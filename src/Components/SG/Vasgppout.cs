@@ -248,7 +248,7 @@ namespace renrato.Components.SG
 
 				SqlHelper.SqlCommit(command);
 				VasyDoFlow flow=new VasyDoFlow(Funcno,DBStr,"asgppouth","ctno",ctno,"m",editmode);
-				try { flow.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
+				flow.DoWithFlow();
 				return ("ok:"+ctno);
 			}
 			catch (System.Exception error)

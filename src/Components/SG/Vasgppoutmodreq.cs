@@ -193,7 +193,7 @@ namespace renrato.Components.SG
                         SqlHelper.SqlCommit(sqlstr);
                         // The flow step runs only after the commit, so it sees the deleted rows.
                         VasyDoFlow TmpDelFlow = new VasyDoFlow(Funcno, DBStr, "asgppoutmodreqh", "smodreqno", QuoteLiteral(vseqno), "m", editmode);
-                        try { TmpDelFlow.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
+                        TmpDelFlow.DoWithFlow();
                         return "ok:" + vseqno;
                     default: break;
 
@@ -343,7 +343,7 @@ namespace renrato.Components.SG
                 // is outside this transaction.
                 SqlHelper.SqlCommit(sqlstr);
                 VasyDoFlow TmpDoFlow = new VasyDoFlow(Funcno, DBStr, "asgppoutmodreqh", "smodreqno", QuoteLiteral(vseqno), "m", editmode);
-                try { TmpDoFlow.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
+                TmpDoFlow.DoWithFlow();
                 return "ok:" + vseqno;
             }
             catch (Exception e)

@@ -242,7 +242,7 @@ namespace renrato.Components.SG
                 }
                 SqlHelper.SqlCommit(command);
                 VasyDoFlow TmpVasyDoFlow = new VasyDoFlow(Funcno, DBStr, "asgsurpluscarryh", "scarryno", scarryno, "m", doby);
-                try { TmpVasyDoFlow.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
+                TmpVasyDoFlow.DoWithFlow();
                 return "ok:" + scarryno;
             }
             catch (Exception e)

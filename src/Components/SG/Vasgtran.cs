@@ -218,7 +218,7 @@ namespace renrato.Components.SG
                 }
                 com.midarex.elvavan.DataAccessLayer.SqlHelper.SqlCommit(myTransaction);
                 SY.VasyDoFlow flow = new SY.VasyDoFlow(Funcno, DBStr, "asgtranh", "tranno", tranNO, "m", editmode);
-                try { flow.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
+                flow.DoWithFlow();
                 return ("ok:" + tranNO);
             }
             catch (Exception exception)

@@ -238,7 +238,7 @@ namespace renrato.Components.SG
                 SqlHelper.SqlCommit(xCmd);
                 VasyDoFlow myflowclass = new VasyDoFlow(Funcno, DBStr, "asgtranfth", "ftno",
                     ftno, "m", editmode);
-                try { myflowclass.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
+                myflowclass.DoWithFlow();
                 return "ok:" + ftno;
             }
             catch (Exception ex)

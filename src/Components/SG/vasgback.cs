@@ -239,7 +239,7 @@ namespace renrato.Components.SG {
 				}
 				SqlHelper.SqlCommit(command);
 				VasyDoFlow MyDoFlow=new VasyDoFlow(Funcno,DBStr,"asgbackh","backno",backno,"m",doType);
-				try { MyDoFlow.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
+				MyDoFlow.DoWithFlow();
 				return "ok:"+backno;
 			}
 			catch(Exception er){

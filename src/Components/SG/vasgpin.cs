@@ -184,7 +184,7 @@ namespace renrato.Components.SG
 						RunSql(command,"delete asyalert where refno=@ctno and funcno='SG_CT_IP';delete from asgpInh where ctno=@ctno;delete from asgpIni where ctno=@ctno;delete from asgpInhist where ctno=@ctno;update asgppouth set tranok=0 where ctno=@ctno",false,"@ctno",xe.GetAttribute("ctno"));
 						SqlHelper.SqlCommit(command);
 						VasyDoFlow DeleteFlow=new VasyDoFlow(Funcno,DBStr,"asgpinh","ctno",ctnoLiteral,"m",EditMode);
-						try { DeleteFlow.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
+						DeleteFlow.DoWithFlow();
 						return "ok:"+EditNo+"";
 				}//end of switch
 
@@ -263,7 +263,7 @@ namespace renrato.Components.SG
 				
 				SqlHelper.SqlCommit(command);
 				VasyDoFlow VasyDoFlow1=new VasyDoFlow(Funcno,DBStr,"asgpinh","ctno",ctnoLiteral,"m",EditMode);
-				try { VasyDoFlow1.DoWithFlow(); } catch { } // committed already: a failing flow step does not fail the save
+				VasyDoFlow1.DoWithFlow();
 				return "ok:"+EditNo+"";
 			}
 			catch(Exception E)

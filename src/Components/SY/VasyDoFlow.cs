@@ -14,11 +14,16 @@ namespace renrato.Components.SY
             this.keyvalue = keyvalue;
         }
 
+        /// <summary>
+        /// The save is committed already: a failing flow step does not fail it (its dook and alert were
+        /// set inside the save's transaction), so nothing is thrown from here.
+        /// </summary>
         public void DoWithFlow()
         {
-            System.Data.SqlClient.SqlCommand cmd = SqlHelper.GetCommand1(DBStr);
+            System.Data.SqlClient.SqlCommand cmd = null;
             try
             {
+                cmd = SqlHelper.GetCommand1(DBStr);
                 cmd.Parameters.AddWithValue("@keyvalue", keyvalue);
                 string strcon = keyfld + "=@keyvalue";
                 cmd.CommandText = "select count(*) from " + table + " where " + strcon;
@@ -27,6 +32,9 @@ namespace renrato.Components.SY
                     cmd.CommandText = "update " + table + " set dook=0 where " + strcon;
                     cmd.ExecuteNonQuery();
                 }
+            }
+            catch
+            {
             }
             finally
             {
